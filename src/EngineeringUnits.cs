@@ -11,7 +11,7 @@ public static class EngineeringUnits
         return mode switch
         {
             "linear" => (((value - minValue) / (maxValue - minValue)) * (maxEu - minEu)) + minEu,
-            "sqrt" => value >= minValue ? Math.Sqrt((value - minValue) / (maxValue - minValue)) : (Math.Sqrt(minValue) * (maxEu - minEu)) - minEu,
+            "sqrt" => value >= minValue ? (Math.Sqrt((value - minValue) / (maxValue - minValue)) * (maxEu - minEu)) + minEu : (Math.Sqrt(minValue) * (maxEu - minEu)) - minEu,
             _ => value,
         };
     }
