@@ -7,15 +7,13 @@ using Telvalor.Techno.Contracts;
 using Telvalor.Techno.Contracts.CommandModels;
 using Telvalor.Techno.Contracts.Exchange;
 using Telvalor.Techno.Contracts.Handler;
-using Telvalor.Techno.Contracts.Variable;
 using Telvalor.Techno.Shared.Handler;
+using static Telvalor.Techno.Shared.Tests.ValidatorTests;
 
 namespace Telvalor.Techno.Shared.Tests;
 
 public class SharedTests
 {
-    private static VariableDefinition Var(string name) => new() { Name = name, DisplayName = name };
-
     [Fact]
     public void ApplyTo_KeepsNullListsClearsEmptyOnesAndOverwritesTheRest()
     {
