@@ -12,7 +12,7 @@ public class ValidatorTests
 
     public static VariableDefinition Var(string name) => new() { Name = name, DisplayName = name };
 
-    private static async Task<string> Error(Task validation) => (await Assert.ThrowsAsync<Exception>(() => validation)).Message;
+    public static async Task<string> Error(Task validation) => (await Assert.ThrowsAsync<Exception>(() => validation)).Message;
 
     [Fact]
     public async Task UpdateValidator_ReportsEachRule()
